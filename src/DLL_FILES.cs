@@ -83,7 +83,7 @@ namespace FTPLib
         }
 
 
-        FTPCore core = new FTPCore();
+        public FTPCore core = new FTPCore();
         #endregion
     }
 

@@ -189,55 +189,11 @@ namespace FTPLib
                         using (StreamReader reader1 = new StreamReader(reader))
                         {
 
-                            response.Close();
-
                             // FileMode.Create truncates any existing file at this path.
                             // FileShare.ReadWrite lets other processes open it while it is being
                             // written.
-                            FileStream file = new FileStream("C:\\Users\\sampleuser\\Desktop\\nice book\\testmyxml.xml", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-                            string line;
-                            while ((line = reader1.ReadLine()) != null)
-                            {
-                                
-                                    // The pattern is anchored at the start of the line and needs
-                                    // 21 leading digits, split as 5 for FileNo, 8 for CreationDate
-                                    // and 8 for DeliveryDate. For example, "12345" + "20240101" +
-                                    // "20240105" splits into those three groups. A shorter or
-                                    // non-digit prefix fails to match, and no Line element is
-                                    // written for that line.
-                                    Regex regex = new Regex ( @"^(?<FileNo>\d{5})(?<CreationDate>\d{8})(?<DeliveryDate>\d{8})");
-                                    XmlWriterSettings settings = new XmlWriterSettings();
-                                    settings.Indent = true;
-
-                                    using (XmlWriter writer = XmlWriter.Create(file, settings))
-                                    {
-                                        writer.WriteStartDocument();
-                                        writer.WriteStartElement("Root");
-
-                                        Match info = regex.Match(line);
-                                        if (info.Success)
-                                        {
-
-                                            writer.WriteStartElement("Line");
-                                            writer.WriteElementString("FileNo", info.Groups["FileNo"].Value);
-                                            writer.WriteElementString("CreationDate", info.Groups["CreationDate"].Value);
-                                            writer.WriteElementString("DeliveryDate", info.Groups["DeliveryDate"].Value);
-                                            writer.WriteEndElement();
-
-
-
-                                        }
-
-
-                                        writer.WriteEndElement();
-                                        writer.WriteEndDocument();
-                                        
-                                    }
-                                    reader.Close();
-
-                               
-                            }
-                                 
+                            FileStream file = new FileStream(filePath + "\\testmyxml.xml", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                            WriteXML(reader1, file);
                         }
                     }
                 }
@@ -246,6 +202,45 @@ namespace FTPLib
             {
                 MessageBox.Show(ex.Message);
             }
+        }
+
+        private void WriteXML(TextReader reader1, Stream file)
+        {
+            // The pattern is anchored at the start of the line and needs
+            // 21 leading digits, split as 5 for FileNo, 8 for CreationDate
+            // and 8 for DeliveryDate. For example, "12345" + "20240101" +
+            // "20240105" splits into those three groups. A shorter or
+            // non-digit prefix fails to match, and no Line element is
+            // written for that line.
+            Regex regex = new Regex ( @"^(?<FileNo>\d{5})(?<CreationDate>\d{8})(?<DeliveryDate>\d{8})");
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+
+            using (XmlWriter writer = XmlWriter.Create(file, settings))
+            {
+                writer.WriteStartDocument();
+                writer.WriteStartElement("Root");
+
+                string line;
+                while ((line = reader1.ReadLine()) != null)
+                {
+                    Match info = regex.Match(line);
+                    if (info.Success)
+                    {
+
+                        writer.WriteStartElement("Line");
+                        writer.WriteElementString("FileNo", info.Groups["FileNo"].Value);
+                        writer.WriteElementString("CreationDate", info.Groups["CreationDate"].Value);
+                        writer.WriteElementString("DeliveryDate", info.Groups["DeliveryDate"].Value);
+                        writer.WriteEndElement();
+
+                    }
+                }
+
+                writer.WriteEndElement();
+                writer.WriteEndDocument();
+            }
+            file.Close();
         }
 
 
@@ -360,7 +355,18 @@ namespace FTPLib
     #region Point-3
     public void CreateXML(string filePath, string fileName, string Xml_out)
         {
-
+            try
+            {
+                using (StreamReader reader1 = new StreamReader(filePath + "\\" + fileName))
+                {
+                    FileStream file = new FileStream(filePath + "\\" + Xml_out, FileMode.Create);
+                    WriteXML(reader1, file);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
 

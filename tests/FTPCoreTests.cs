@@ -37,6 +37,17 @@ namespace FTPLib.Tests
             }
         }
 
+        const string Orders = "1234520240101202401051 first\n12345202401012024010 short\nnot an order\n6789020240202202402102\n";
+
+        // One well-formed document: a Line for each line of Orders that begins with 21 digits.
+        static void AssertOrders(string path)
+        {
+            Assert.Equal("<Root>"
+                + "<Line><FileNo>12345</FileNo><CreationDate>20240101</CreationDate><DeliveryDate>20240105</DeliveryDate></Line>"
+                + "<Line><FileNo>67890</FileNo><CreationDate>20240202</CreationDate><DeliveryDate>20240210</DeliveryDate></Line>"
+                + "</Root>", XDocument.Load(path).Root.ToString(SaveOptions.DisableFormatting));
+        }
+
         string Remote(string name, string text)
         {
             File.WriteAllText(Path.Combine(server.Root, name), text);
@@ -86,6 +97,25 @@ namespace FTPLib.Tests
 
             Assert.Equal("CARD ENTERED", XDocument.Load(Path.Combine(local, "card.xml")).Root.Element("Header").Element("H1").Value);
             Assert.False(File.Exists(Path.Combine(local, "quiet.xml")));
+        }
+
+        [Fact]
+        public void ReadFile_WritesTheRemoteOrdersUnderTheGivenFolder()
+        {
+            Run(() => core.ReadFile(local, Remote("orders.txt", Orders)));
+
+            AssertOrders(Path.Combine(local, "testmyxml.xml"));
+        }
+
+        [Fact]
+        public void CreateXML_WritesTheLocalOrders_AndNothingForAMissingFile()
+        {
+            File.WriteAllText(Path.Combine(local, "orders.txt"), Orders);
+            Run(() => core.CreateXML(local, "orders.txt", "orders.xml"));
+            Run(() => core.CreateXML(local, "missing.txt", "missing.xml"));
+
+            AssertOrders(Path.Combine(local, "orders.xml"));
+            Assert.False(File.Exists(Path.Combine(local, "missing.xml")));
         }
     }
 }

@@ -312,7 +312,7 @@ namespace FTPLib
                 // the transfer, and the reply then carries the server's final status.
                 FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse();
 
-                MessageBox.Show(string.Format("Download Complete, status {0}", ftpResponse.StatusDescription));
+                MessageBox.Show(string.Format("Upload Complete, status {0}", ftpResponse.StatusDescription));
 
             }
             catch (Exception ex)
@@ -328,12 +328,12 @@ namespace FTPLib
             try
             {
                 #region
-                // The request uses the stored server address and credentials.
-                FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + FTPSERVERIP + "/"));
+                // The request uses the server address and credentials given as arguments.
+                FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + srvIP + "/"));
                 // NLST asks for a name listing of the root. Any reply without an exception counts
                 // as a successful connection and login.
                 request.Method = "NLST";
-                request.Credentials = new NetworkCredential(FTPUSERID, FTPPASSWORD);
+                request.Credentials = new NetworkCredential(user, pass);
                 request.GetResponse();
 
                 MessageBox.Show("Successful to connect to the server", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -347,7 +347,16 @@ namespace FTPLib
         }
         public void DisconnectFTP()
         {
-
+            try
+            {
+                // Closes the control connections that requests with KeepAlive left open to the
+                // server.
+                ServicePointManager.FindServicePoint(new Uri("ftp://" + FTPSERVERIP + "/")).CloseConnectionGroup(null);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
     
     #endregion

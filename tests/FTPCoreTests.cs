@@ -117,5 +117,16 @@ namespace FTPLib.Tests
             AssertOrders(Path.Combine(local, "orders.xml"));
             Assert.False(File.Exists(Path.Combine(local, "missing.xml")));
         }
+
+        [Fact]
+        public void TestConnection_UsesItsArguments()
+        {
+            bool connected = false, wrong = true;
+            Run(() => connected = new FTPCore().TestConnection(server.Address, FtpServer.User, FtpServer.Password));
+            Run(() => wrong = new FTPCore().TestConnection(server.Address, FtpServer.User, "wrong"));
+
+            Assert.True(connected);
+            Assert.False(wrong);
+        }
     }
 }

@@ -313,10 +313,14 @@ namespace FTPLib
                 FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse();
 
                 MessageBox.Show(string.Format("Upload Complete, status {0}", ftpResponse.StatusDescription));
+                ftpResponse.Close();
 
             }
             catch (Exception ex)
             {
+                // Releases the local file and the request stream that a failed upload left open.
+                fs.Close();
+                request.Abort();
                 MessageBox.Show(ex.Message, "Upload Error");
             }
             #endregion
@@ -334,7 +338,7 @@ namespace FTPLib
                 // as a successful connection and login.
                 request.Method = "NLST";
                 request.Credentials = new NetworkCredential(user, pass);
-                request.GetResponse();
+                request.GetResponse().Close();
 
                 MessageBox.Show("Successful to connect to the server", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return true;

@@ -15,7 +15,7 @@ namespace FTPLib
     /// </summary>
     public class test
     {
-        #region Piont-1
+        #region
 
         public void ReadFile(string filePath, string fileName, string file_out)
         {
@@ -89,7 +89,7 @@ namespace FTPLib
 
     
 
-    #region Point-2
+    #region
     public class FTPCore
     {
         public FTPCore()
@@ -365,7 +365,7 @@ namespace FTPLib
     
     #endregion
 
-    #region Point-3
+    #region
     public void CreateXML(string filePath, string fileName, string Xml_out)
         {
             try

@@ -26,17 +26,17 @@ namespace FTPLib
             try
             {
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-                Stream reader = response.GetResponseStream();
-                StreamReader reader1 = new StreamReader(reader);
-                string line = reader1.ReadToEnd();
-                reader1.Close();
+                Stream responseStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(responseStream);
+                string text = reader.ReadToEnd();
+                reader.Close();
                 response.Close();
 
                 string pattern = @"CARD ENTERED";
                 // The search is case-sensitive and looks for the literal phrase anywhere in the
                 // whole downloaded text. The XML file is written only when the phrase is found;
                 // otherwise no output file is created or overwritten.
-                if (Regex.IsMatch(line,pattern))
+                if (Regex.IsMatch(text,pattern))
                 {
                     try
                     {
@@ -183,17 +183,17 @@ namespace FTPLib
                 using (WebResponse response = request.GetResponse())
                 {
 
-                    using (Stream reader = response.GetResponseStream())
+                    using (Stream responseStream = response.GetResponseStream())
                     {
 
-                        using (StreamReader reader1 = new StreamReader(reader))
+                        using (StreamReader reader = new StreamReader(responseStream))
                         {
 
                             // FileMode.Create truncates any existing file at this path.
                             // FileShare.ReadWrite lets other processes open it while it is being
                             // written.
                             FileStream file = new FileStream(filePath + "\\testmyxml.xml", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-                            WriteXML(reader1, file);
+                            WriteXML(reader, file);
                         }
                     }
                 }
@@ -204,7 +204,7 @@ namespace FTPLib
             }
         }
 
-        private void WriteXML(TextReader reader1, Stream file)
+        private void WriteXML(TextReader reader, Stream file)
         {
             // The pattern is anchored at the start of the line and needs
             // 21 leading digits, split as 5 for FileNo, 8 for CreationDate
@@ -222,16 +222,16 @@ namespace FTPLib
                 writer.WriteStartElement("Root");
 
                 string line;
-                while ((line = reader1.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
-                    Match info = regex.Match(line);
-                    if (info.Success)
+                    Match match = regex.Match(line);
+                    if (match.Success)
                     {
 
                         writer.WriteStartElement("Line");
-                        writer.WriteElementString("FileNo", info.Groups["FileNo"].Value);
-                        writer.WriteElementString("CreationDate", info.Groups["CreationDate"].Value);
-                        writer.WriteElementString("DeliveryDate", info.Groups["DeliveryDate"].Value);
+                        writer.WriteElementString("FileNo", match.Groups["FileNo"].Value);
+                        writer.WriteElementString("CreationDate", match.Groups["CreationDate"].Value);
+                        writer.WriteElementString("DeliveryDate", match.Groups["DeliveryDate"].Value);
                         writer.WriteEndElement();
 
                     }
@@ -296,16 +296,16 @@ namespace FTPLib
             try
             {
 
-                Stream objstream = request.GetRequestStream();
+                Stream requestStream = request.GetRequestStream();
                 contentLen = fs.Read(buff, 0, buffLength);
                 // FileStream.Read returns 0 only at end of file, so this loop copies the whole
                 // file in chunks of at most 2048 bytes.
                 while (contentLen != 0)
                 {
-                    objstream.Write(buff, 0, contentLen);
+                    requestStream.Write(buff, 0, contentLen);
                     contentLen = fs.Read(buff, 0, buffLength);
                 }
-                objstream.Close();
+                requestStream.Close();
                 fs.Close();
 
                 // The response is requested after the request stream is closed. That closing ends
@@ -370,10 +370,10 @@ namespace FTPLib
         {
             try
             {
-                using (StreamReader reader1 = new StreamReader(filePath + "\\" + fileName))
+                using (StreamReader reader = new StreamReader(filePath + "\\" + fileName))
                 {
                     FileStream file = new FileStream(filePath + "\\" + Xml_out, FileMode.Create);
-                    WriteXML(reader1, file);
+                    WriteXML(reader, file);
                 }
             }
             catch (Exception ex)

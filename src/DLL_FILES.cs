@@ -57,7 +57,7 @@ namespace FTPLib
                             xmlWriter.WriteStartElement("H1");
                             // H1 holds the searched phrase itself, not any text taken from the
                             // remote file.
-                            xmlWriter.WriteString(pattern.TrimEnd());
+                            xmlWriter.WriteString(pattern);
                             xmlWriter.WriteEndElement();
 
 
@@ -135,7 +135,6 @@ namespace FTPLib
                 // The local copy takes the remote name and replaces any existing file of that
                 // name.
                 FileStream writeStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
-                long length = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -280,8 +279,6 @@ namespace FTPLib
             FileInfo objFile = new FileInfo(filename);
             // The remote name is the local file name without its directory, so uploads always land
             // directly under the server root path.
-            string strFTPPath = "ftp://" + FTPSERVERIP + "/" + objFile.Name;
-
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FTPSERVERIP + "/" + objFile.Name));
             request.Credentials = new NetworkCredential(FTPUSERID, FTPPASSWORD);
             request.KeepAlive = false;
